@@ -6,11 +6,279 @@ using CamReg;
 
 namespace pctool_gui
 {
+    /// <summary>
+    /// The camera registers under the names the form uses.
+    /// </summary>
+    enum REG : byte
+    {
+        brightness = Camreg.REG_BRIGHTNESS,
+        contrast = Camreg.REG_CONTRAST,
+        flip_mirror = Camreg.REG_MIRROR_FLIP,
+        gamma0_mode = Camreg.REG_GAMMA0,
+        gamma0_black_corr = Camreg.REG_GAMMA0_BC,
+        gamma1_mode = Camreg.REG_GAMMA1,
+        gamma1_black_corr = Camreg.REG_GAMMA1_BC,
+        satuation = Camreg.REG_SATURATION,
+        hue = Camreg.REG_HUE,
+        aex_reference = Camreg.REG_AEX_REFERENCE,
+        aex_up_speed = Camreg.REG_AEX_UPSPEED,
+        aex_down_speed = Camreg.REG_AEX_DOWNSPEED,
+        aex_hysteresis = Camreg.REG_AEX_HYSTERESIS,
+        digital_gain_limit = Camreg.REG_AEX_DIG_GAIN_LIM,
+        analog_gain_limit = Camreg.REG_AEX_ANA_GAIN_LIM,
+        aex_fix_mode = Camreg.REG_AEX_MODE,
+        fx_analog_gain = Camreg.REG_AEX_GAIN,
+        fine_fixed_shutter = Camreg.REG_AEX_SHUTTER_FINE,
+        aex_shutter_list = Camreg.REG_AEX_SHUTTER_FIXED,
+        flicker_mode = Camreg.REG_FLICKER,
+        backlight_ctrl = Camreg.REG_BLC_MODE_SHOW,
+        backlight_weight = Camreg.REG_BLC_GAIN_WEIGHT,
+        backlight_xpos = Camreg.REG_BLC_WINDOW_POS_HOR,
+        backlight_ypos = Camreg.REG_BLC_WINDOW_POS_VER,
+        backlight_xsize = Camreg.REG_BLC_WINDOW_SIZE_HOR,
+        backlight_ysize = Camreg.REG_BLC_WINDOW_SIZE_VER,
+        awb_mode = Camreg.REG_AWB_MODE,
+        awb_speed = Camreg.REG_AWB_SPEED,
+        awb_red_gain_hi = Camreg.REG_AWB_RG_H,
+        awb_red_gain_lo = Camreg.REG_AWB_RG_L,
+        awb_green_gain_hi = Camreg.REG_AWB_GG_H,
+        awb_green_gain_lo = Camreg.REG_AWB_GG_L,
+        awb_blue_gain_hi = Camreg.REG_AWB_BG_H,
+        awb_blue_gain_lo = Camreg.REG_AWB_BG_L,
+        AWB_ratio_mode = Camreg.REG_AWB_RAT_MODE,
+        color_cor_mode = Camreg.REG_CC_EN,
+        ccm_11 = Camreg.REG_CCR_M11,
+        ccm_12 = Camreg.REG_CCR_M12,
+        ccm_13 = Camreg.REG_CCR_M13,
+        ccm_21 = Camreg.REG_CCR_M21,
+        ccm_22 = Camreg.REG_CCR_M22,
+        ccm_23 = Camreg.REG_CCR_M23,
+        ccm_31 = Camreg.REG_CCR_M31,
+        ccm_32 = Camreg.REG_CCR_M32,
+        ccm_33 = Camreg.REG_CCR_M33,
+        edge_en = Camreg.REG_EDGE_MODE,
+        edge_gain = Camreg.REG_EDGE_GAIN,
+        red_gain_hi = Camreg.REG_GET_AWB_RG_H,
+        red_gain_lo = Camreg.REG_GET_AWB_RG_L,
+        green_gain_hi = Camreg.REG_GET_AWB_GG_H,
+        green_gain_lo = Camreg.REG_GET_AWB_GG_L,
+        blue_gain_hi = Camreg.REG_GET_AWB_BG_H,
+        blue_gain_lo = Camreg.REG_GET_AWB_BG_L
+    }
+
+    /// <summary>
+    /// The colour-correction presets, in the order of Camreg.ccm_select.
+    /// </summary>
+    enum CCM_MODE { NORMAL, INDOOR1, INDOOR2, PC }
+
     /***************************************/
     /*          Class Definition           */
     /***************************************/
     public partial class Form1 : Form
     {
+        /// <summary>
+        /// False while Updatecombobox or Updatecheckbox sets a control from the register file, so
+        /// that its handler writes nothing back; true once the form is filled.
+        /// </summary>
+        private bool BoxFlag = false;
+
+        public Form1()
+        {
+            InitializeComponent();
+            comboBox_gamma0.Items.AddRange(Camreg.gamma0);
+            comboBox_gamma1.Items.AddRange(Camreg.gamma1);
+            comboBox_aex_mode.Items.AddRange(Camreg.aex_mode);
+            comboBox_flicker.Items.AddRange(Camreg.aex_flicker);
+            comboBox_fixed_shutter.Items.AddRange(Camreg.aex_fixed_shutter);
+            comboBox_awb_mode.Items.AddRange(Camreg.awb_mode);
+            comboBox_AWB_ratio_mode.Items.AddRange(Camreg.awb_ratio_mode);
+            comboBox_ccm_select.Items.AddRange(Camreg.ccm_select);
+            comboBox_LSC.Items.AddRange(Camreg.lsc_mode);
+            comboBox_AR.Items.AddRange(Camreg.AR);
+            comboBox_zoom.Items.AddRange(Camreg.zoom);
+            comboBox_xpan.Items.AddRange(Camreg.xpan);
+            comboBox_ypan.Items.AddRange(Camreg.ypan);
+            button_connect_Click(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Connects to the dongle again, shows which I2C addresses answered, and fills the form
+        /// from the camera's registers.
+        /// </summary>
+        private void button_connect_Click(object sender, EventArgs e)
+        {
+            CamIf.Camif.Connect();
+            textBox_status.Text = GetStatus();
+            UpdateGuiFromRegisters();
+        }
+
+        /// <summary>
+        /// With sharing on, each access opens the dongle and closes it afterwards, so it is closed
+        /// here; with sharing off it is opened and stays open.
+        /// </summary>
+        private void checkBox_dongle_share_CheckedChanged(object sender, EventArgs e)
+        {
+            if (checkBox_dongle_share.Checked)
+            {
+                CamIf.Camif.CloseDongle();
+                CamIf.Camif.DongleShare = true;
+            }
+            else
+            {
+                CamIf.Camif.DongleShare = false;
+                CamIf.Camif.UseDongle();
+            }
+        }
+
+        /// <summary>
+        /// The dongle and camera state: the I2C addresses that answered a ping, and whether the
+        /// camera answers at its own address.
+        /// </summary>
+        private string GetStatus()
+        {
+            if (CamIf.Camif.DongleDummy)
+                return "No I2C dongle: dummy mode, the camera is not accessed";
+
+            CamIf.Camif.FindI2C();
+            string found = string.Join(" ", CamIf.Camif.I2CList.TakeWhile(a => a != 0).Select(a => string.Format("0x{0:X2}", a)));
+            return string.Format("Dongle {0} of {1}{2}, I2C answers at: {3}, camera at 0x{4:X2} {5}",
+                CamIf.Camif.DongleNumber + 1, CamIf.Camif.NrofDongles, CamIf.Camif.DongleShare ? " (shared)" : "",
+                found == "" ? "none" : found, CamIf.Camif.I2CAddress, CamIf.Camif.CheckI2C() ? "answers" : "does not answer");
+        }
+
+        /// <summary>
+        /// Waits until the camera acknowledges on the bus, with text shown in the status box
+        /// meanwhile. A timeout is shown there too and gives false.
+        /// </summary>
+        private bool Waiti2cReady(string text)
+        {
+            textBox_status.Text = text + " ...";
+            textBox_status.Refresh();
+            if (!CamIf.Camif.WaitForI2C())
+            {
+                textBox_status.Text = text + ": timeout, the camera does not answer";
+                return false;
+            }
+            textBox_status.Text = text + ": done";
+            return true;
+        }
+
+        /// <summary>
+        /// Reads the camera's whole register file into Camreg.register and shows it in the form.
+        /// </summary>
+        private void UpdateGuiFromRegisters()
+        {
+            for (int address = 0; address < Camreg.register.Length; address++)
+            {
+                Camreg.register[address] = CamIf.Camif.ReadReg((byte)address);
+            }
+            UpdateForm();
+        }
+
+        /// <summary>
+        /// Writes a camera register and keeps the register file in step.
+        /// </summary>
+        private void WriteReg(byte address, byte value)
+        {
+            CamIf.Camif.WriteReg(address, value);
+            Camreg.register[address] = value;
+        }
+
+        /// <summary>
+        /// Reads a camera register into the register file and returns it.
+        /// </summary>
+        private byte ReadReg(byte address)
+        {
+            Camreg.register[address] = CamIf.Camif.ReadReg(address);
+            return Camreg.register[address];
+        }
+
+        private bool getbit(byte data, int bit)
+        {
+            return ((data >> bit) & 0x01) == 0x01;
+        }
+
+        private byte setbit(byte data, int bit, bool value)
+        {
+            if (value)
+                return (byte)(data | (1 << bit));
+            return (byte)(data & ~(1 << bit));
+        }
+
+        /// <summary>
+        /// The black correction applies to the fixed gamma values (indices 0 to 11); the custom
+        /// curves carry their own.
+        /// </summary>
+        private void gamma0_check(ComboBox mybox)
+        {
+            trackBar_gamma0_blackcorrection.Enabled = mybox.SelectedIndex < 12;
+        }
+
+        private void gamma1_check(ComboBox mybox)
+        {
+            trackBar_gamma1_blackcorrection.Enabled = mybox.SelectedIndex < 12;
+        }
+
+        private void Edge_check(CheckBox mybox)
+        {
+            trackBar_edge_gain.Enabled = mybox.Checked;
+        }
+
+        private void DC_check(CheckBox mybox)
+        {
+            trackBar_DC_lvl.Enabled = mybox.Checked;
+        }
+
+        /// <summary>
+        /// Automatic exposure (index 0) enables the controls of the exposure loop, manual enables
+        /// the fixed gain. The shutter list and the fine shutter are enabled in manual mode, and in
+        /// automatic mode while the fixed shutter is ticked.
+        /// </summary>
+        private void AEX_mode_check(ComboBox mybox)
+        {
+            bool automatic = mybox.SelectedIndex == 0;
+            trackBar_reference.Enabled = automatic;
+            trackBar_aex_upspeed.Enabled = automatic;
+            trackBar_aex_downspeed.Enabled = automatic;
+            trackBar_aex_hysteresis.Enabled = automatic;
+            trackBar_ana_gain_limit.Enabled = automatic;
+            trackBar_dig_gain_limit.Enabled = automatic;
+            comboBox_flicker.Enabled = automatic;
+            checkBox_FixedShutter.Enabled = automatic;
+            trackBar_gain.Enabled = !automatic;
+            comboBox_fixed_shutter.Enabled = !automatic || checkBox_FixedShutter.Checked;
+            trackBar_fine_shutter.Enabled = !automatic || checkBox_FixedShutter.Checked;
+        }
+
+        /// <summary>
+        /// Off (index 0) disables the lens-shading sliders. Manual enables them all; automatic
+        /// keeps the centre and scale and disables the four channel gains, which the camera tunes.
+        /// </summary>
+        private void LSC_check(ComboBox mybox)
+        {
+            bool on = mybox.SelectedIndex > 0;
+            bool manual = mybox.SelectedIndex == 1;
+            trackBar_LSC_sc.Enabled = on;
+            trackBar_LSC_X.Enabled = on;
+            trackBar_LSC_Y.Enabled = on;
+            trackBar_LSC_RG.Enabled = manual;
+            trackBar_LSC_GG1.Enabled = manual;
+            trackBar_LSC_GG2.Enabled = manual;
+            trackBar_LSC_BG.Enabled = manual;
+        }
+
+        /// <summary>
+        /// Check box update, the twin of Updatecombobox.
+        /// </summary>
+        private void Updatecheckbox(CheckBox mybox, bool state)
+        {
+            /* flag off */
+            BoxFlag = false;
+            mybox.Checked = state;
+            /* flag on */
+            BoxFlag = true;
+        }
+
 
         /// <summary>
         /// Enables or disables the AWB controls based on the mode list. Index 0 enables the
