@@ -451,9 +451,9 @@ namespace pctool_gui
         {
             if (BoxFlag == true)
             {
-                // Register 0x45 is shared with the aspect ratio setting. Zoom keeps bit 7 of the
-                // current value and ORs in the zoom index below it.
-                WriteReg(0x45, (byte)(ReadReg(0x45) & 0x80 | comboBox_zoom.SelectedIndex));
+                // Register 0x45 is shared with the aspect ratio setting. Zoom keeps the ratio in
+                // bits 7:6 of the current value and ORs in the zoom index below it.
+                WriteReg(0x45, (byte)(ReadReg(0x45) & 0xc0 | comboBox_zoom.SelectedIndex));
             }
         }
 
