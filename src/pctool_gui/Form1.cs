@@ -170,7 +170,7 @@ namespace pctool_gui
         {
             for (int address = 0; address < Camreg.register.Length; address++)
             {
-                Camreg.register[address] = CamIf.Camif.ReadReg((byte)address);
+                ReadReg((byte)address);
             }
             UpdateForm();
         }
