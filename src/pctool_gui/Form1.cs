@@ -1099,16 +1099,17 @@ namespace pctool_gui
 
         /// <summary>
         /// Parses each box as hex and writes it. Convert.ToInt32 throws on empty or non-hex text,
-        /// in which case the writes already made stay applied. The gains are split into hi and lo
-        /// bytes, and each coefficient is truncated to its low byte. textBox_set_ggain is not
-        /// written by this method.
+        /// in which case the writes already made stay applied. The gains go to the same hi and lo
+        /// registers that the presets and button_get_CCM_Click show in the boxes, not to the white
+        /// balance gains, and each coefficient is truncated to its low byte. textBox_set_ggain is
+        /// not written by this method.
         /// </summary>
         private void button_set_ccm_Click(object sender, EventArgs e)
         {
-            WriteReg((byte)REG.awb_red_gain_hi, (byte)(Convert.ToInt32(textBox_set_rgain.Text, 16) >> 8));
-            WriteReg((byte)REG.awb_red_gain_lo, (byte)(Convert.ToInt32(textBox_set_rgain.Text, 16) & 0xff));
-            WriteReg((byte)REG.awb_blue_gain_hi, (byte)(Convert.ToInt32(textBox_set_bgain.Text, 16) >> 8));
-            WriteReg((byte)REG.awb_blue_gain_lo, (byte)(Convert.ToInt32(textBox_set_bgain.Text, 16) & 0xff));
+            WriteReg((byte)REG.red_gain_hi, (byte)(Convert.ToInt32(textBox_set_rgain.Text, 16) >> 8));
+            WriteReg((byte)REG.red_gain_lo, (byte)(Convert.ToInt32(textBox_set_rgain.Text, 16) & 0xff));
+            WriteReg((byte)REG.blue_gain_hi, (byte)(Convert.ToInt32(textBox_set_bgain.Text, 16) >> 8));
+            WriteReg((byte)REG.blue_gain_lo, (byte)(Convert.ToInt32(textBox_set_bgain.Text, 16) & 0xff));
             WriteReg((byte)REG.ccm_11, (byte)Convert.ToInt32(textBox_set_rr.Text,16));
             WriteReg((byte)REG.ccm_12, (byte)Convert.ToInt32(textBox_set_rg.Text, 16));
             WriteReg((byte)REG.ccm_13, (byte)Convert.ToInt32(textBox_set_rb.Text, 16));

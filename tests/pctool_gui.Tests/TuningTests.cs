@@ -241,11 +241,13 @@ namespace pctool_gui.Tests
                 Type("textBox_set_" + boxes[i], string.Format("0x{0:X2}", 0x11 * (i + 1)));
             Type("textBox_set_rgain", "0x0123");
             Type("textBox_set_bgain", "0x0456");
-            SetReg(0x4e, 0x7f);
+            SetReg(0x23, 0x7f);
+            SetReg(0x27, 0x7f);
             Click("button_set_ccm");
 
-            Assert.Equal(new byte[] { 0x01, 0x23 }, new[] { Reg(0x23), Reg(0x24) });
-            Assert.Equal(new byte[] { 0x04, 0x56 }, new[] { Reg(0x27), Reg(0x28) });
+            Assert.Equal(new byte[] { 0x01, 0x23 }, new[] { Reg(0x4e), Reg(0x4f) });
+            Assert.Equal(new byte[] { 0x04, 0x56 }, new[] { Reg(0x52), Reg(0x53) });
+            Assert.Equal(new byte[] { 0x7f, 0x7f }, new[] { Reg(0x23), Reg(0x27) });
             Assert.Equal(Enumerable.Range(1, 9).Select(i => (byte)(0x11 * i)), Enumerable.Range(0x2d, 9).Select(Reg));
 
             foreach (string box in boxes)
