@@ -131,7 +131,7 @@ namespace pctool_gui
                         while (firmwarefile.Peek() >= 0)
                         {
                             line = firmwarefile.ReadLine().Trim();
-                            if (!line.StartsWith("//")) //comment?
+                            if (line.Length > 0 && !line.StartsWith("//")) //blank or comment?
                             {
                                 if (line.StartsWith("[BLOCKSIZE"))
                                 {
@@ -487,8 +487,8 @@ namespace pctool_gui
                         {
                             row = sw.ReadLine().Trim();
                             // Comment and header lines from a dump start with "//" and are
-                            // skipped.
-                            if (!row.StartsWith("//")) //comment?
+                            // skipped, and so are blank lines.
+                            if (row.Length > 0 && !row.StartsWith("//")) //blank or comment?
                             {
                                 // buf[0] keeps command 80, so address and data start at index 1.
                                 byte i = 1;

@@ -126,8 +126,9 @@ namespace pctool_gui
                                     progressBar_spi.Maximum = Extent + 1;
                                 }
                             }
-                            else
+                            else if (line.Length > 0)
                             {
+                                // Blank lines are skipped.
                                 // On a data line, the first space-separated token is the hex start
                                 // address and every later token is one hex data byte. For "100 AA
                                 // BB CC", addr is 0x100, the bytes are 0xAA, 0xBB, 0xCC and num
@@ -175,6 +176,18 @@ namespace pctool_gui
                         }
                     }
                 }
+                else
+                {
+                    // Cancelled: nothing was written, so there is nothing to verify.
+                    button_spi_write.BackColor = System.Drawing.Color.Transparent;
+                    button_spi_write.Refresh();
+                    if (reenable)
+                    {
+                        CamIf.Camif.CloseDongle();
+                        CamIf.Camif.DongleShare = true;
+                    }
+                    return;
+                }
             }
 
             /* CRC */
@@ -185,9 +198,10 @@ namespace pctool_gui
             button_spi_write.Refresh();
 
             // The CRC is computed over the flash from address 0 up to Extent - 1, which is the
-            // span the "// Size" header declared. A non-zero return means the CRC could not be
+            // span the "// Size" header declared. Without that header Extent stays 0 and there is
+            // no span to check. Either that or a non-zero return means the CRC could not be
             // obtained, which is reported separately from a mismatch.
-            if (SPIFlash.Flash.CRC(0, (uint)(Extent - 1), Ver_ke) != 0)
+            if (Extent == 0 || SPIFlash.Flash.CRC(0, (uint)(Extent - 1), Ver_ke) != 0)
             {
                 progressBar_spi.Value = 0;
                 progressBar_spi.Refresh();

@@ -2,6 +2,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using CamIf;
 using SPIFlash;
 using Xunit;
 
@@ -19,7 +20,7 @@ namespace pctool_gui.Tests
 
             byte[] data = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
             ushort crc = Crc16(data.Concat(Enumerable.Repeat((byte)0xff, 0xf3f0 - 16)));
-            string Image(string name, int checksum) => TempFile(name, "// test image", "[BLOCKSIZE 16]", "[TOTALSIZE 18]",
+            string Image(string name, int checksum) => TempFile(name, "// test image", "[BLOCKSIZE 16]", "[TOTALSIZE 18]", "",
                 "0000 " + Hex(data), string.Format("F3F0 {0:X2} {1:X2}", checksum & 0xff, checksum >> 8));
 
             Assert.Empty(Answering(() => Click("button_microcontroller"), Image("mcu_good.img", crc)));
@@ -42,11 +43,11 @@ namespace pctool_gui.Tests
 
             Click("button_upgrader_mode");
             byte[] data = Enumerable.Range(0, 64).Select(i => (byte)(0xc0 ^ i)).ToArray();
-            string Image(string name, int checksum) => TempFile(name, new[] { string.Format("// CRC {0:X4}", checksum), "// Size 000040" }
+            string Image(string name, int checksum, params string[] header) => TempFile(name, new[] { string.Format("// CRC {0:X4}", checksum) }.Concat(header)
                 .Concat(Enumerable.Range(0, 4).Select(row => string.Format("{0:X6} ", row * 16) + Hex(data.Skip(row * 16).Take(16)))).ToArray());
             ushort crc = Crc16(data);
 
-            Assert.Empty(Answering(() => Click("button_spi_write"), Image("spi_good.img", crc)));
+            Assert.Empty(Answering(() => Click("button_spi_write"), Image("spi_good.img", crc, "// Size 000040")));
             Assert.Equal("Write SPI FLASH", Get<Button>("button_spi_write").Text);
             Assert.Equal(0, Flash.Read(0x30, chunk, 16));
             Assert.Equal(data.Skip(0x30), chunk);
@@ -65,7 +66,17 @@ namespace pctool_gui.Tests
             Assert.Equal(0, Flash.Read(0x30, chunk, 16));
             Assert.All(chunk, b => Assert.Equal(0xff, b));
 
-            Assert.Equal("Verify: FAILED \n", Assert.Single(Answering(() => Click("button_spi_write"), Image("spi_bad.img", crc ^ 1))));
+            Assert.Empty(Answering(() => Click("button_spi_write"), "Cancel"));
+            Assert.Equal(Color.Transparent, Get<Button>("button_spi_write").BackColor);
+            Assert.Equal("CRC: FAILED \n", Assert.Single(Answering(() => Click("button_spi_write"), Image("spi_no_size.img", crc))));
+            Assert.Equal("Verify: FAILED \n", Assert.Single(Answering(() => Click("button_spi_write"), Image("spi_bad.img", crc ^ 1, "// Size 000040"))));
+
+            Tick("checkBox_dongle_share", true);
+            Assert.Empty(Answering(() => Click("button_spi_write"), Image("spi_blank_line.img", crc, "// Size 000040", "")));
+            Assert.True(Camif.DongleShare);
+            Tick("checkBox_dongle_share", false);
+            Assert.Equal(0, Flash.Read(0x30, chunk, 16));
+            Assert.Equal(data.Skip(0x30), chunk);
         }
     }
 }

@@ -136,7 +136,8 @@ namespace pctool_gui.Tests
 
         /// <summary>
         /// Runs the action while answering, in order, each message box (its button: "OK", "Yes",
-        /// "No") and each file dialog (the full path) that it opens; gives the message texts.
+        /// "No") and each file dialog (the full path, or "Cancel") that it opens; gives the message
+        /// texts.
         /// </summary>
         protected static List<string> Answering(Action action, params string[] answers)
         {
@@ -157,7 +158,7 @@ namespace pctool_gui.Tests
                         texts.Add((string)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
                     else
                         All(open).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = answer;
-                    Button button = All(open).OfType<Button>().FirstOrDefault(b => b.Text == answer || (kind == "DialogForm" && (b.Text == "Open" || b.Text == "Save")));
+                    Button button = All(open).OfType<Button>().FirstOrDefault(b => b.Text == answer || (kind == "DialogForm" && answer != "Cancel" && (b.Text == "Open" || b.Text == "Save")));
                     if (button == null)
                     {
                         texts.Add("no button for the answer " + answer);

@@ -51,7 +51,7 @@ namespace pctool_gui.Tests
         public void Nvm_WrittenFromAFile_ComesBackWhenReadToAFile()
         {
             string[] rows = { "0310 00 11 22 33 44 55 66 77 88 99 AA BB CC DD EE FF", "03F0 FF EE DD CC BB AA 99 88 77 66 55 44 33 22 11 00" };
-            string image = TempFile("nvm_in.img", new[] { "// NVM rows" }.Concat(rows).ToArray());
+            string image = TempFile("nvm_in.img", new[] { "// NVM rows", "" }.Concat(rows).ToArray());
             string dump = TempFile("nvm_out.img");
 
             Assert.Equal("Writing NVM done!", Assert.Single(Answering(() => Click("button_nvm_write"), image, "OK")));
