@@ -144,10 +144,18 @@ namespace pctool_gui
                                 }
                                 else if (line.StartsWith("[TOTALSIZE"))
                                 {
-                                    // A zero or unreadable total returns from the handler at once.
+                                    // A zero or unreadable total returns from the handler at once,
+                                    // handing the dongle back to shared use first.
                                     UInt32.TryParse(Regex.Match(line, @"\d+").Value, out totalsize);
                                     if (totalsize == 0)
+                                    {
+                                        if (disableDongleShare)
+                                        {
+                                            CamIf.Camif.CloseDongle();
+                                            CamIf.Camif.DongleShare = true;
+                                        }
                                         return;
+                                    }
                                     progressBar_flash.Maximum = (int)totalsize;
                                 }
                                 else
@@ -178,12 +186,16 @@ namespace pctool_gui
                                     // to WriteBuf.
                                     if (i <= 67)
                                     {
+                                        // A timeout or a failed write stops the programming; the
+                                        // checks below then report it.
                                         if (!CamIf.Camif.WaitForI2C())
                                         {
                                             MessageBox.Show("timeout, please retry", "[ERROR]", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                            break;
                                         }
 
-                                        _ = CamIf.Camif.WriteBuf(i, data);
+                                        if (!CamIf.Camif.WriteBuf(i, data))
+                                            break;
                                     }
                                     // The bar advances by the [BLOCKSIZE] step for every data
                                     // line, whatever the number of bytes on it.
@@ -194,13 +206,25 @@ namespace pctool_gui
                         }
                     }
                 }
+                else
+                {
+                    // Cancelled: nothing was written, so there is nothing to check.
+                    button_microcontroller.BackColor = Color.Transparent;
+                    button_microcontroller.Refresh();
+                    if (disableDongleShare)
+                    {
+                        CamIf.Camif.CloseDongle();
+                        CamIf.Camif.DongleShare = true;
+                    }
+                    return;
+                }
             }
 
             if (!Waiti2cReady("wait for programming"))
             {
                 MessageBox.Show("Failed!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            if (CheckCRC())
+            else if (CheckCRC())
             {
                 button_microcontroller.BackColor = Color.Green;
                 button_microcontroller.Refresh();
@@ -275,8 +299,9 @@ namespace pctool_gui
             ushort firmware_crc, calculated_crc;
             firmware_crc = ReadCRC();
             calculated_crc = CalcCRC();
-            // check the CRC
-            if (firmware_crc == calculated_crc)
+            // check the CRC. A failed access turns on dummy mode, whose reads leave zeros, so
+            // equal values then prove nothing.
+            if (firmware_crc == calculated_crc && !CamIf.Camif.DongleDummy)
                 return true;
 
             return false;
@@ -415,6 +440,11 @@ namespace pctool_gui
                                 if (!CamIf.Camif.ReadBuf(4, request, 16, answers))//  read each block, 16 bytes at a time
                                 {
                                     MessageBox.Show("Reading NVM from Camera has failed!!", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    if (disableDongleShare)
+                                    {
+                                        CamIf.Camif.CloseDongle();
+                                        CamIf.Camif.DongleShare = true;
+                                    }
                                     return;
                                 }
                                 // Each row is the 4-digit address page << 8 | offset followed by
@@ -514,7 +544,14 @@ namespace pctool_gui
                                 {
                                     // Each row is sent only after Waiti2cReady reports ready.
                                     if (!Waiti2cReady("Writing NVN"))
+                                    {
+                                        if (disableDongleShare)
+                                        {
+                                            CamIf.Camif.CloseDongle();
+                                            CamIf.Camif.DongleShare = true;
+                                        }
                                         return;
+                                    }
                                     CamIf.Camif.WriteBuf(i, buf);
                                     progressBar_nvm.PerformStep();
                                 }
