@@ -85,12 +85,11 @@ namespace SPIFlash
             if (!Check(1)) return -1;
             
             tries = 0;            
-            // Waits until both status bytes read zero, taken here as the write being done. The
-            // Status return value is not checked, so a failed read leaves the previous bytes in
-            // place.
+            // Waits until both status bytes read zero, taken here as the write being done. A
+            // status read that fails is a failed bus step, so the write is not taken as done.
             while (busy)
             {
-                Status(status);
+                if (Status(status) != 0) return -1;
                 if ((status[0]==0) && (status[1]==0)) busy=false;
                 else
                 {
