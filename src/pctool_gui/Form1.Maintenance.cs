@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
+using CamReg;
 
 namespace pctool_gui
 {
@@ -39,8 +40,8 @@ namespace pctool_gui
 
             // The low byte goes to 252 and the high byte to 253, so "0x1234" writes 0x34 then
             // 0x12.
-            WriteReg(252, (byte)(pw & 0xff));
-            WriteReg(253, (byte)(pw >> 8));
+            WriteReg(Camreg.REG_PASSWORD_LSB, (byte)(pw & 0xff));
+            WriteReg(Camreg.REG_PASSWORD_MSB, (byte)(pw >> 8));
 
             // The field is reset on every path, success or error.
             textBox_password.Text = "password";
@@ -57,7 +58,7 @@ namespace pctool_gui
             button_start_bootloader.Refresh();
 
             //Start the upgrader
-            WriteReg(240, 165);
+            WriteReg(Camreg.REG_SAVE_RESTART, Camreg.REBOOT_BOOTLOADER);
 
 
             // The status is read only after a fixed 500 ms pause following the start write.
@@ -573,13 +574,13 @@ namespace pctool_gui
 
         private void button_upgrader_mode_Click(object sender, EventArgs e)
         {
-            WriteReg(235, 130);
+            WriteReg(Camreg.REG_UPGRADER, 130);
         }
 
         private void button_reboot_camera_Click(object sender, EventArgs e)
         {
             // There is a 1 s pause after the reload command before polling for ready.
-            WriteReg(0xf0, 0x99);  // reload NVM
+            WriteReg(Camreg.REG_SAVE_RESTART, Camreg.REBOOT_CAMERA);  // reload NVM
             Thread.Sleep(1000);
             if (!Waiti2cReady("Rebooting Camera"))
                 return;
@@ -592,7 +593,7 @@ namespace pctool_gui
         */
         private void button_restore_user_registers_Click(object sender, EventArgs e)
         {
-            WriteReg(0xf0, 0x7);
+            WriteReg(Camreg.REG_SAVE_RESTART, Camreg.RECOVER_USER_REG);
             Thread.Sleep(100);
 
             if (!Waiti2cReady("Reset Registers"))
@@ -605,7 +606,7 @@ namespace pctool_gui
 
         private void button_restore_user_calibration_Click(object sender, EventArgs e)
         {
-            WriteReg(0xf0, 0x8);
+            WriteReg(Camreg.REG_SAVE_RESTART, Camreg.RECOVER_USER_CAL);
             Thread.Sleep(100);
             if (!Waiti2cReady("Reset Registers"))
                 return;
@@ -614,7 +615,7 @@ namespace pctool_gui
 
         private void button_use_factory_settings_Click(object sender, EventArgs e)
         {
-            WriteReg(0xf0, 0x6);// factory config
+            WriteReg(Camreg.REG_SAVE_RESTART, Camreg.RESET_FACTORY_REG);// factory config
             Thread.Sleep(100);
             if (!Waiti2cReady("Reset Registers"))
                 return;
@@ -667,7 +668,7 @@ namespace pctool_gui
                     MessageBox.Show("Wrong value\nYou entered: " + textBox_testpattern.Text + " \n\nUse values 0 ~ 255 ", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                WriteReg(72, (byte)tp_id);
+                WriteReg(Camreg.REG_TP_CTRL, (byte)tp_id);
             }
             catch
             {
@@ -682,8 +683,8 @@ namespace pctool_gui
         {
             // Each version is shown as two register values joined by a dot, the higher register
             // number first.
-            textBox_mcu_version.Text = String.Format("{0}.{1}", CamIf.Camif.ReadReg(255), CamIf.Camif.ReadReg(254));
-            textBox_nvm_version.Text = String.Format("{0}.{1}", CamIf.Camif.ReadReg(239), CamIf.Camif.ReadReg(238));
+            textBox_mcu_version.Text = String.Format("{0}.{1}", CamIf.Camif.ReadReg(Camreg.REG_MICRO_SW_VERSION_MAJOR), CamIf.Camif.ReadReg(Camreg.REG_MICRO_SW_VERSION_MINOR));
+            textBox_nvm_version.Text = String.Format("{0}.{1}", CamIf.Camif.ReadReg(Camreg.REG_NVM_VERSION_MAJOR), CamIf.Camif.ReadReg(Camreg.REG_NVM_VERSION_MINOR));
         }
 
         /*
@@ -714,9 +715,9 @@ namespace pctool_gui
         /// </summary>
         private bool IsUpgraderModeEnabled()
         {
-            if (CamIf.Camif.ReadReg(250) != 1)
+            if (CamIf.Camif.ReadReg(Camreg.REG_STATUS) != 1)
                 return false;
-            if (CamIf.Camif.ReadReg(235) != 130)
+            if (CamIf.Camif.ReadReg(Camreg.REG_UPGRADER) != 130)
                 return false;
             return true;
         }

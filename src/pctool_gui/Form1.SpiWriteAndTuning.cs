@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using CamReg;
 
 namespace pctool_gui
 {
@@ -256,18 +257,18 @@ namespace pctool_gui
 
         private void trackBar_AWB_hyst_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x22, (byte)trackBar_AWB_hyst.Value);
+            WriteReg(Camreg.REG_AWB_HYST, (byte)trackBar_AWB_hyst.Value);
 
         }
 
         private void trackBar_awb_rg_rat_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x2a, (byte)trackBar_awb_rg_rat.Value);
+            WriteReg(Camreg.REG_AWB_RG_RAT, (byte)trackBar_awb_rg_rat.Value);
         }
 
         private void trackBar_awb_bg_rat_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x2b, (byte)trackBar_awb_bg_rat.Value);
+            WriteReg(Camreg.REG_AWB_BG_RAT, (byte)trackBar_awb_bg_rat.Value);
 
         }
 
@@ -275,8 +276,8 @@ namespace pctool_gui
         {
             // The 16-bit green gain is split across two registers: the low byte goes to 0x26 and
             // the high byte to 0x25. For example, 0x0123 writes 0x23 to 0x26 and 0x01 to 0x25.
-            WriteReg(0x26, (byte)(trackBar_AWB_GG.Value & 0xFF));
-            WriteReg(0x25, (byte)(trackBar_AWB_GG.Value >> 8));
+            WriteReg(Camreg.REG_AWB_GG_L, (byte)(trackBar_AWB_GG.Value & 0xFF));
+            WriteReg(Camreg.REG_AWB_GG_H, (byte)(trackBar_AWB_GG.Value >> 8));
             textBox_readback_GG.Text = string.Format("0x{0:X4}", trackBar_AWB_GG.Value);
         }
 
@@ -292,13 +293,13 @@ namespace pctool_gui
                     // default when nothing is selected. A value of 0 means colour correction is
                     // off.
                     if (comboBox_ccm_select.SelectedIndex > -1)
-                        WriteReg(0x2c, (byte)(comboBox_ccm_select.SelectedIndex + 1));
+                        WriteReg(Camreg.REG_CC_EN, (byte)(comboBox_ccm_select.SelectedIndex + 1));
                     else
-                        WriteReg(0x2c, 0x01);
+                        WriteReg(Camreg.REG_CC_EN, 0x01);
                 }
                 else
                 {
-                    WriteReg(0x2c, 0x00);
+                    WriteReg(Camreg.REG_CC_EN, 0x00);
                 }
                 CC_en_check(checkBox_CC_en);
             }
@@ -312,18 +313,18 @@ namespace pctool_gui
 
                 if (checkBox_DC_en.Checked == true)
                 {
-                    WriteReg(0x43, 0x01);
+                    WriteReg(Camreg.REG_DC_EN, 0x01);
                 }
                 else
                 {
-                    WriteReg(0x43, 0x00);
+                    WriteReg(Camreg.REG_DC_EN, 0x00);
                 }
             }
         }
 
         private void trackBar_DC_lvl_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x44, (byte)trackBar_DC_lvl.Value);
+            WriteReg(Camreg.REG_DC_LVL, (byte)trackBar_DC_lvl.Value);
         }
 
         private void checkBox_AWB_win_CheckedChanged(object sender, System.EventArgs e)
@@ -332,33 +333,33 @@ namespace pctool_gui
             {
                 if (checkBox_AWB_win.Checked == true)
                 {
-                    WriteReg(0x1c, 0x01);
+                    WriteReg(Camreg.REG_AWB_WIN_SH, 0x01);
                 }
                 else
                 {
-                    WriteReg(0x1c, 0x00);
+                    WriteReg(Camreg.REG_AWB_WIN_SH, 0x00);
                 }
             }
         }
 
         private void trackBar_AWB_winX_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x1d, (byte)trackBar_AWB_winX.Value);
+            WriteReg(Camreg.REG_AWB_X, (byte)trackBar_AWB_winX.Value);
         }
 
         private void trackBar_AWB_winY_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x1e, (byte)trackBar_AWB_winY.Value);
+            WriteReg(Camreg.REG_AWB_Y, (byte)trackBar_AWB_winY.Value);
         }
 
         private void trackBar_AWB_xsize_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x1f, (byte)trackBar_AWB_xsize.Value);
+            WriteReg(Camreg.REG_AWB_XSIZE, (byte)trackBar_AWB_xsize.Value);
         }
 
         private void trackBar_AWB_ysize_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x20, (byte)trackBar_AWB_ysize.Value);
+            WriteReg(Camreg.REG_AWB_YSIZE, (byte)trackBar_AWB_ysize.Value);
         }
 
         private void comboBox_LSC_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -369,78 +370,78 @@ namespace pctool_gui
 
                 // Any LSC index of 2 or above writes mode 2.
                 if (comboBox_LSC.SelectedIndex == 0)
-                    WriteReg(0x36, 0x00);
+                    WriteReg(Camreg.REG_LSC_EN, 0x00);
                 else if (comboBox_LSC.SelectedIndex == 1)
-                    WriteReg(0x36, 0x01);
+                    WriteReg(Camreg.REG_LSC_EN, 0x01);
                 else
-                    WriteReg(0x36, 0x02);
+                    WriteReg(Camreg.REG_LSC_EN, 0x02);
             }
         }
 
         private void trackBar_LSC_sc_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x3b, (byte)trackBar_LSC_sc.Value);
+            WriteReg(Camreg.REG_LSC_SC, (byte)trackBar_LSC_sc.Value);
         }
 
         private void trackBar_LSC_X_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x3c, (byte)trackBar_LSC_X.Value);
+            WriteReg(Camreg.REG_LSC_X, (byte)trackBar_LSC_X.Value);
         }
 
         private void trackBar_LSC_Y_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x3d, (byte)trackBar_LSC_Y.Value);
+            WriteReg(Camreg.REG_LSC_Y, (byte)trackBar_LSC_Y.Value);
         }
 
         private void trackBar_LSC_RG_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x37, (byte)trackBar_LSC_RG.Value);
+            WriteReg(Camreg.REG_LSC_RG, (byte)trackBar_LSC_RG.Value);
         }
 
         private void trackBar_LSC_GG1_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x38, (byte)trackBar_LSC_GG1.Value);
+            WriteReg(Camreg.REG_LSC_GG1, (byte)trackBar_LSC_GG1.Value);
         }
 
         private void trackBar_LSC_GG2_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x39, (byte)trackBar_LSC_GG2.Value);
+            WriteReg(Camreg.REG_LSC_GG2, (byte)trackBar_LSC_GG2.Value);
         }
 
         private void trackBar_LSC_BG_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x3a, (byte)trackBar_LSC_BG.Value);
+            WriteReg(Camreg.REG_LSC_BG, (byte)trackBar_LSC_BG.Value);
         }
 
         private void trackBar_TP_R_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x49, (byte)(trackBar_TP_R.Value & 0xFF));
+            WriteReg(Camreg.REG_TP_R, (byte)(trackBar_TP_R.Value & 0xFF));
             // The upper two bits (9:8) of each 10-bit test pattern colour are packed into register
             // 0x4d: R goes to bits 7:6, G1 to 5:4, G2 to 3:2 and B to 1:0. Each handler reads 0x4d
             // and masks out only its own pair. For example, R = 0x2A5 writes 0xA5 to 0x49 and puts
             // 0x80 into bits 7:6 of 0x4d.
-            WriteReg(0x4d, (byte)(((trackBar_TP_R.Value & 0x300) >> 2) | ReadReg(0x4d) & 0x3f));
+            WriteReg(Camreg.REG_TP_RGB, (byte)(((trackBar_TP_R.Value & 0x300) >> 2) | ReadReg(Camreg.REG_TP_RGB) & 0x3f));
         }
 
         private void trackBar_TP_G1_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x4a, (byte)(trackBar_TP_G1.Value & 0xFF));
+            WriteReg(Camreg.REG_TP_G1, (byte)(trackBar_TP_G1.Value & 0xFF));
             // G1's bits 9:8 shift down by 4 into bits 5:4; the mask 0xcf keeps the other pairs.
-            WriteReg(0x4d, (byte)(((trackBar_TP_G1.Value & 0x300) >> 4) | ReadReg(0x4d) & 0xcf));
+            WriteReg(Camreg.REG_TP_RGB, (byte)(((trackBar_TP_G1.Value & 0x300) >> 4) | ReadReg(Camreg.REG_TP_RGB) & 0xcf));
         }
 
         private void trackBar_TP_G2_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x4b, (byte)(trackBar_TP_G2.Value & 0xFF));
+            WriteReg(Camreg.REG_TP_G2, (byte)(trackBar_TP_G2.Value & 0xFF));
             // G2's bits 9:8 shift down by 6 into bits 3:2; the mask 0xf3 keeps the other pairs.
-            WriteReg(0x4d, (byte)(((trackBar_TP_G2.Value & 0x300) >> 6) | ReadReg(0x4d) & 0xf3));
+            WriteReg(Camreg.REG_TP_RGB, (byte)(((trackBar_TP_G2.Value & 0x300) >> 6) | ReadReg(Camreg.REG_TP_RGB) & 0xf3));
         }
 
         private void trackBar_TP_B_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x4c, (byte)(trackBar_TP_B.Value & 0xFF));
+            WriteReg(Camreg.REG_TP_B, (byte)(trackBar_TP_B.Value & 0xFF));
             // B's bits 9:8 shift down by 8 into bits 1:0; the mask 0xfc keeps the other pairs.
-            WriteReg(0x4d, (byte)(((trackBar_TP_B.Value & 0x300) >> 8) | ReadReg(0x4d) & 0xfc));
+            WriteReg(Camreg.REG_TP_RGB, (byte)(((trackBar_TP_B.Value & 0x300) >> 8) | ReadReg(Camreg.REG_TP_RGB) & 0xfc));
         }
 
         private void button_TP_up_Click(object sender, System.EventArgs e)
@@ -467,7 +468,7 @@ namespace pctool_gui
             {
                 // Register 0x45 is shared with the aspect ratio setting. Zoom keeps the ratio in
                 // bits 7:6 of the current value and ORs in the zoom index below it.
-                WriteReg(0x45, (byte)(ReadReg(0x45) & 0xc0 | comboBox_zoom.SelectedIndex));
+                WriteReg(Camreg.REG_ZOOM, (byte)(ReadReg(Camreg.REG_ZOOM) & 0xc0 | comboBox_zoom.SelectedIndex));
             }
         }
 
@@ -475,7 +476,7 @@ namespace pctool_gui
         {
             if (BoxFlag == true)
             {
-                WriteReg(0x46, (byte)(comboBox_xpan.SelectedIndex));
+                WriteReg(Camreg.REG_XPAN, (byte)(comboBox_xpan.SelectedIndex));
             }
         }
 
@@ -483,24 +484,24 @@ namespace pctool_gui
         {
             if (BoxFlag == true)
             {
-                WriteReg(0x47, (byte)(comboBox_ypan.SelectedIndex));
+                WriteReg(Camreg.REG_YPAN, (byte)(comboBox_ypan.SelectedIndex));
             }
         }
 
         private void trackBar_BLF_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x40, (byte)trackBar_BLF.Value);
+            WriteReg(Camreg.REG_NOISE_BLF, (byte)trackBar_BLF.Value);
         }
 
         private void trackBar_NF_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x41, (byte)trackBar_NF.Value);
+            WriteReg(Camreg.REG_NOISE_NF, (byte)trackBar_NF.Value);
         }
 
 
         private void trackBar_DPC_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x42, (byte)trackBar_DPC.Value);
+            WriteReg(Camreg.REG_NOISE_DPC, (byte)trackBar_DPC.Value);
         }
 
         private void comboBox_AR_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -511,15 +512,15 @@ namespace pctool_gui
                 {
                     // The aspect ratio sits in the high bits of 0x45 and the zoom in the low three
                     // bits. Each choice keeps bits 2:0 and sets nothing, 0x40 or 0x80.
-                    WriteReg(0x45, (byte)(ReadReg(0x45) & 0x07));
+                    WriteReg(Camreg.REG_ZOOM, (byte)(ReadReg(Camreg.REG_ZOOM) & 0x07));
                 }
                 else if (comboBox_AR.SelectedIndex == 1)
                 {
-                    WriteReg(0x45, (byte)(ReadReg(0x45) & 0x07 | 0x40));
+                    WriteReg(Camreg.REG_ZOOM, (byte)(ReadReg(Camreg.REG_ZOOM) & 0x07 | 0x40));
                 }
                 else
                 {
-                    WriteReg(0x45, (byte)(ReadReg(0x45) & 0x07 | 0x80));
+                    WriteReg(Camreg.REG_ZOOM, (byte)(ReadReg(Camreg.REG_ZOOM) & 0x07 | 0x80));
                 }
             }
         }
@@ -528,30 +529,30 @@ namespace pctool_gui
         {
             // The six gain registers are written with zero before anything is read. The gain
             // fields shown below therefore come from reads taken after those writes.
-            WriteReg(0x4e, 0x00);
-            WriteReg(0x4f, 0x00);
-            WriteReg(0x50, 0x00);
-            WriteReg(0x51, 0x00);
-            WriteReg(0x52, 0x00);
-            WriteReg(0x53, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_RG_H, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_RG_L, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_GG_H, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_GG_L, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_BG_H, 0x00);
+            WriteReg(Camreg.REG_GET_AWB_BG_L, 0x00);
 
             // Each gain is a 16-bit value, high byte first. For example, 0x4e = 0x01 and 0x4f =
             // 0x20 display as 0x0120.
-            textBox_set_rgain.Text = string.Format("0x{0:X4}", (ReadReg(0x4e) << 8) | ReadReg(0x4f));
-            textBox_set_ggain.Text = string.Format("0x{0:X4}", (ReadReg(0x50) << 8) | ReadReg(0x51));
-            textBox_set_bgain.Text = string.Format("0x{0:X4}", (ReadReg(0x52) << 8) | ReadReg(0x53));
+            textBox_set_rgain.Text = string.Format("0x{0:X4}", (ReadReg(Camreg.REG_GET_AWB_RG_H) << 8) | ReadReg(Camreg.REG_GET_AWB_RG_L));
+            textBox_set_ggain.Text = string.Format("0x{0:X4}", (ReadReg(Camreg.REG_GET_AWB_GG_H) << 8) | ReadReg(Camreg.REG_GET_AWB_GG_L));
+            textBox_set_bgain.Text = string.Format("0x{0:X4}", (ReadReg(Camreg.REG_GET_AWB_BG_H) << 8) | ReadReg(Camreg.REG_GET_AWB_BG_L));
 
             // The nine colour matrix entries are read one byte each, from 0x2d to 0x35, in row
             // order RR to BB.
-            textBox_set_rr.Text = string.Format("0x{0:X2}", ReadReg(0x2d));
-            textBox_set_rg.Text = string.Format("0x{0:X2}", ReadReg(0x2e));
-            textBox_set_rb.Text = string.Format("0x{0:X2}", ReadReg(0x2f));
-            textBox_set_gr.Text = string.Format("0x{0:X2}", ReadReg(0x30));
-            textBox_set_gg.Text = string.Format("0x{0:X2}", ReadReg(0x31));
-            textBox_set_gb.Text = string.Format("0x{0:X2}", ReadReg(0x32));
-            textBox_set_br.Text = string.Format("0x{0:X2}", ReadReg(0x33));
-            textBox_set_bg.Text = string.Format("0x{0:X2}", ReadReg(0x34));
-            textBox_set_bb.Text = string.Format("0x{0:X2}", ReadReg(0x35));
+            textBox_set_rr.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M11));
+            textBox_set_rg.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M12));
+            textBox_set_rb.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M13));
+            textBox_set_gr.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M21));
+            textBox_set_gg.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M22));
+            textBox_set_gb.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M23));
+            textBox_set_br.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M31));
+            textBox_set_bg.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M32));
+            textBox_set_bb.Text = string.Format("0x{0:X2}", ReadReg(Camreg.REG_CCR_M33));
         }
 
         private void checkBox_OSD_L0_CheckedChanged(object sender, System.EventArgs e)
@@ -564,18 +565,18 @@ namespace pctool_gui
                 {
                     // Register 0x5c holds one enable bit per OSD layer, bits 0 to 3 for L0 to L3.
                     // A read-modify-write changes only this layer's bit.
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) | 0x01));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) | 0x01));
                 }
                 else
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) & 0xfe));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) & 0xfe));
                 }
             }
         }
 
         private void trackBar_OSD_L0_tr_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x5e, (byte)trackBar_OSD_L0_tr.Value);
+            WriteReg(Camreg.REG_OSD0_tr, (byte)trackBar_OSD_L0_tr.Value);
         }
 
         private void checkBox_OSD_L1_CheckedChanged(object sender, System.EventArgs e)
@@ -586,11 +587,11 @@ namespace pctool_gui
 
                 if (checkBox_OSD_L1.Checked == true)
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) | 0x02));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) | 0x02));
                 }
                 else
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) & 0xfd));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) & 0xfd));
                 }
             }
         }
@@ -603,11 +604,11 @@ namespace pctool_gui
 
                 if (checkBox_OSD_L2.Checked == true)
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) | 0x04));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) | 0x04));
                 }
                 else
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) & 0xfb));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) & 0xfb));
                 }
             }
         }
@@ -620,28 +621,28 @@ namespace pctool_gui
 
                 if (checkBox_OSD_L3.Checked == true)
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) | 0x08));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) | 0x08));
                 }
                 else
                 {
-                    WriteReg(0x5c, (byte)(ReadReg(0x5c) & 0xf7));
+                    WriteReg(Camreg.REG_OSD_EN, (byte)(ReadReg(Camreg.REG_OSD_EN) & 0xf7));
                 }
             }
         }
 
         private void trackBar_OSD_L1_tr_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x60, (byte)trackBar_OSD_L1_tr.Value);
+            WriteReg(Camreg.REG_OSD1_tr, (byte)trackBar_OSD_L1_tr.Value);
         }
 
         private void trackBar_OSD_L2_tr_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x62, (byte)trackBar_OSD_L2_tr.Value);
+            WriteReg(Camreg.REG_OSD2_tr, (byte)trackBar_OSD_L2_tr.Value);
         }
 
         private void trackBar_OSD_L3_tr_Scroll(object sender, System.EventArgs e)
         {
-            WriteReg(0x64, (byte)trackBar_OSD_L3_tr.Value);
+            WriteReg(Camreg.REG_OSD3_tr, (byte)trackBar_OSD_L3_tr.Value);
         }
 
         private void button_OSD_L0_set_Click(object sender, System.EventArgs e)
@@ -661,7 +662,7 @@ namespace pctool_gui
                     MessageBox.Show("Wrong value\nYou entered: " + textBox_OSD_L0.Text + " \n\nUse values 0 ~ 255 ", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                WriteReg(0x5d, (byte)addr);
+                WriteReg(Camreg.REG_OSD0, (byte)addr);
             }
             catch
             {
@@ -682,7 +683,7 @@ namespace pctool_gui
                     MessageBox.Show("Wrong value\nYou entered: " + textBox_OSD_L1.Text + " \n\nUse values 0 ~ 255 ", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                WriteReg(0x5f, (byte)addr);
+                WriteReg(Camreg.REG_OSD1, (byte)addr);
 
             }
             catch
@@ -705,7 +706,7 @@ namespace pctool_gui
                     MessageBox.Show("Wrong value\nYou entered: " + textBox_OSD_L2.Text + " \n\nUse values 0 ~ 255 ", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                WriteReg(0x61, (byte)addr);
+                WriteReg(Camreg.REG_OSD2, (byte)addr);
             }
             catch
             {
@@ -728,7 +729,7 @@ namespace pctool_gui
                     MessageBox.Show("Wrong value\nYou entered: " + textBox_OSD_L3.Text + " \n\nUse values 0 ~ 255 ", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                WriteReg(0x63, (byte)addr);
+                WriteReg(Camreg.REG_OSD3, (byte)addr);
             }
             catch
             {

@@ -577,9 +577,9 @@ namespace pctool_gui
             textBox_readback_BG.Text = string.Format("0x{0:X4}", (int)(Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]));
             Updatecheckbox(checkBox_AWB_norm, getbit(Camreg.register[(int)REG.AWB_ratio_mode], 1));
             Updatetrackbar(trackBar_awb_speed, Camreg.register[(int)REG.awb_speed]);
-            Updatetrackbar(trackBar_AWB_hyst, Camreg.register[34]);
-            Updatetrackbar(trackBar_awb_rg_rat, Camreg.register[42]);
-            Updatetrackbar(trackBar_awb_bg_rat, Camreg.register[43]);
+            Updatetrackbar(trackBar_AWB_hyst, Camreg.register[Camreg.REG_AWB_HYST]);
+            Updatetrackbar(trackBar_awb_rg_rat, Camreg.register[Camreg.REG_AWB_RG_RAT]);
+            Updatetrackbar(trackBar_awb_bg_rat, Camreg.register[Camreg.REG_AWB_BG_RAT]);
             // This runs after the AWB mode, ratio mode and gains are loaded. In a manual mode it
             // also refreshes the gain sliders from the cache.
             check_AWB_mode(comboBox_awb_mode);
@@ -590,63 +590,63 @@ namespace pctool_gui
             Updatecombobox(comboBox_ccm_select, Camreg.register[(int)REG.color_cor_mode] - 1);
             Updatecheckbox(checkBox_CC_en, Camreg.register[(int)REG.color_cor_mode] > 0);
             CC_en_check(checkBox_CC_en);
-            Updatecheckbox(checkBox_DC_en, getbit(Camreg.register[67], 0));
-            Updatetrackbar(trackBar_DC_lvl, Camreg.register[68]);
+            Updatecheckbox(checkBox_DC_en, getbit(Camreg.register[Camreg.REG_DC_EN], 0));
+            Updatetrackbar(trackBar_DC_lvl, Camreg.register[Camreg.REG_DC_LVL]);
             DC_check(checkBox_DC_en);
-            textBox_testpattern.Text = string.Format("0x{0:X2}", (int)Camreg.register[72]);
+            textBox_testpattern.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_TP_CTRL]);
             // Each test-pattern colour is 10 bits. The low 8 bits are stored in its own register,
             // and the top 2 bits are packed into register 77 in the order R, G1, G2, B, starting
             // from the highest bits. For example, register 77 = 0x80 with R low = 0x10 gives (0x80
             // << 2) | 0x10 = 0x210.
-            Updatetrackbar(trackBar_TP_R, (Camreg.register[77] & 0xc0) << 2 | Camreg.register[73]);
-            Updatetrackbar(trackBar_TP_G1, (Camreg.register[77] & 0x30) << 4 | Camreg.register[74]);
-            Updatetrackbar(trackBar_TP_G2, (Camreg.register[77] & 0x0c) << 6 | Camreg.register[75]);
-            Updatetrackbar(trackBar_TP_B, (Camreg.register[77] & 0x03) << 8 | Camreg.register[76]);
+            Updatetrackbar(trackBar_TP_R, (Camreg.register[Camreg.REG_TP_RGB] & 0xc0) << 2 | Camreg.register[Camreg.REG_TP_R]);
+            Updatetrackbar(trackBar_TP_G1, (Camreg.register[Camreg.REG_TP_RGB] & 0x30) << 4 | Camreg.register[Camreg.REG_TP_G1]);
+            Updatetrackbar(trackBar_TP_G2, (Camreg.register[Camreg.REG_TP_RGB] & 0x0c) << 6 | Camreg.register[Camreg.REG_TP_G2]);
+            Updatetrackbar(trackBar_TP_B, (Camreg.register[Camreg.REG_TP_RGB] & 0x03) << 8 | Camreg.register[Camreg.REG_TP_B]);
             Updatecheckbox(checkBox_blc_show, getbit(Camreg.register[(int)REG.backlight_ctrl], 0));
             Updatetrackbar(trackBar_blc_weight, Camreg.register[(int)REG.backlight_weight]);
             Updatetrackbar(trackBar_blc_hor_pos, Camreg.register[(int)REG.backlight_xpos]);
             Updatetrackbar(trackBar_blc_ver_pos, Camreg.register[(int)REG.backlight_ypos]);
             Updatetrackbar(trackBar_blc_hor_size, Camreg.register[(int)REG.backlight_xsize]);
             Updatetrackbar(trackBar_blc_ver_size, Camreg.register[(int)REG.backlight_ysize]);
-            Updatecheckbox(checkBox_AWB_win, getbit(Camreg.register[28], 0));
-            Updatetrackbar(trackBar_AWB_winX, Camreg.register[29]);
-            Updatetrackbar(trackBar_AWB_winY, Camreg.register[30]);
-            Updatetrackbar(trackBar_AWB_xsize, Camreg.register[31]);
-            Updatetrackbar(trackBar_AWB_ysize, Camreg.register[32]);
-            Updatetrackbar(trackBar_BLF, Camreg.register[64]);
-            Updatetrackbar(trackBar_NF, Camreg.register[65]);
-            Updatetrackbar(trackBar_DPC, Camreg.register[66]);
-            Updatecombobox(comboBox_LSC, Camreg.register[54]);
-            Updatetrackbar(trackBar_LSC_sc, Camreg.register[59]);
-            Updatetrackbar(trackBar_LSC_X, Camreg.register[60]);
-            Updatetrackbar(trackBar_LSC_Y, Camreg.register[61]);
-            Updatetrackbar(trackBar_LSC_RG, Camreg.register[55]);
-            Updatetrackbar(trackBar_LSC_GG1, Camreg.register[56]);
-            Updatetrackbar(trackBar_LSC_GG2, Camreg.register[57]);
-            Updatetrackbar(trackBar_LSC_BG, Camreg.register[58]);
+            Updatecheckbox(checkBox_AWB_win, getbit(Camreg.register[Camreg.REG_AWB_WIN_SH], 0));
+            Updatetrackbar(trackBar_AWB_winX, Camreg.register[Camreg.REG_AWB_X]);
+            Updatetrackbar(trackBar_AWB_winY, Camreg.register[Camreg.REG_AWB_Y]);
+            Updatetrackbar(trackBar_AWB_xsize, Camreg.register[Camreg.REG_AWB_XSIZE]);
+            Updatetrackbar(trackBar_AWB_ysize, Camreg.register[Camreg.REG_AWB_YSIZE]);
+            Updatetrackbar(trackBar_BLF, Camreg.register[Camreg.REG_NOISE_BLF]);
+            Updatetrackbar(trackBar_NF, Camreg.register[Camreg.REG_NOISE_NF]);
+            Updatetrackbar(trackBar_DPC, Camreg.register[Camreg.REG_NOISE_DPC]);
+            Updatecombobox(comboBox_LSC, Camreg.register[Camreg.REG_LSC_EN]);
+            Updatetrackbar(trackBar_LSC_sc, Camreg.register[Camreg.REG_LSC_SC]);
+            Updatetrackbar(trackBar_LSC_X, Camreg.register[Camreg.REG_LSC_X]);
+            Updatetrackbar(trackBar_LSC_Y, Camreg.register[Camreg.REG_LSC_Y]);
+            Updatetrackbar(trackBar_LSC_RG, Camreg.register[Camreg.REG_LSC_RG]);
+            Updatetrackbar(trackBar_LSC_GG1, Camreg.register[Camreg.REG_LSC_GG1]);
+            Updatetrackbar(trackBar_LSC_GG2, Camreg.register[Camreg.REG_LSC_GG2]);
+            Updatetrackbar(trackBar_LSC_BG, Camreg.register[Camreg.REG_LSC_BG]);
             LSC_check(comboBox_LSC);
             // Register 69 holds the aspect ratio in bits 7 to 6 and the zoom step in bits 2 to 0.
-            Updatecombobox(comboBox_AR, (Camreg.register[69] & 0xc0) >> 6);
-            Updatecombobox(comboBox_zoom, Camreg.register[69] & 0x07);
-            Updatecombobox(comboBox_xpan, Camreg.register[70]);
-            Updatecombobox(comboBox_ypan, Camreg.register[71]);
+            Updatecombobox(comboBox_AR, (Camreg.register[Camreg.REG_ZOOM] & 0xc0) >> 6);
+            Updatecombobox(comboBox_zoom, Camreg.register[Camreg.REG_ZOOM] & 0x07);
+            Updatecombobox(comboBox_xpan, Camreg.register[Camreg.REG_XPAN]);
+            Updatecombobox(comboBox_ypan, Camreg.register[Camreg.REG_YPAN]);
             // Register 92 holds one enable bit per OSD layer, bits 0 to 3. Each layer then uses a
             // pair of registers: 93/94, 95/96, 97/98 and 99/100.
-            Updatecheckbox(checkBox_OSD_L0, getbit(Camreg.register[92], 0));
-            textBox_OSD_L0.Text = string.Format("0x{0:X2}", (int)Camreg.register[93]);
-            Updatetrackbar(trackBar_OSD_L0_tr, Camreg.register[94]);
+            Updatecheckbox(checkBox_OSD_L0, getbit(Camreg.register[Camreg.REG_OSD_EN], 0));
+            textBox_OSD_L0.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD0]);
+            Updatetrackbar(trackBar_OSD_L0_tr, Camreg.register[Camreg.REG_OSD0_tr]);
             OSD0_check(checkBox_OSD_L0);
-            Updatecheckbox(checkBox_OSD_L1, getbit(Camreg.register[92], 1));
-            textBox_OSD_L1.Text = string.Format("0x{0:X2}", (int)Camreg.register[95]);
-            Updatetrackbar(trackBar_OSD_L1_tr, Camreg.register[96]);
+            Updatecheckbox(checkBox_OSD_L1, getbit(Camreg.register[Camreg.REG_OSD_EN], 1));
+            textBox_OSD_L1.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD1]);
+            Updatetrackbar(trackBar_OSD_L1_tr, Camreg.register[Camreg.REG_OSD1_tr]);
             OSD1_check(checkBox_OSD_L1);
-            Updatecheckbox(checkBox_OSD_L2, getbit(Camreg.register[92], 2));
-            textBox_OSD_L2.Text = string.Format("0x{0:X2}", (int)Camreg.register[97]);
-            Updatetrackbar(trackBar_OSD_L2_tr, Camreg.register[98]);
+            Updatecheckbox(checkBox_OSD_L2, getbit(Camreg.register[Camreg.REG_OSD_EN], 2));
+            textBox_OSD_L2.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD2]);
+            Updatetrackbar(trackBar_OSD_L2_tr, Camreg.register[Camreg.REG_OSD2_tr]);
             OSD2_check(checkBox_OSD_L2);
-            Updatecheckbox(checkBox_OSD_L3, getbit(Camreg.register[92], 3));
-            textBox_OSD_L3.Text = string.Format("0x{0:X2}", (int)Camreg.register[99]);
-            Updatetrackbar(trackBar_OSD_L3_tr, Camreg.register[100]);
+            Updatecheckbox(checkBox_OSD_L3, getbit(Camreg.register[Camreg.REG_OSD_EN], 3));
+            textBox_OSD_L3.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD3]);
+            Updatetrackbar(trackBar_OSD_L3_tr, Camreg.register[Camreg.REG_OSD3_tr]);
             OSD3_check(checkBox_OSD_L3);
         }
 
