@@ -324,9 +324,9 @@ namespace pctool_gui
                 // and lo 0x20 give 0x0120, which is 288. The sliders are refreshed here so that
                 // switching to a manual mode shows the values currently held in the register
                 // cache.
-                Updatetrackbar(trackBar_AWB_RG, (int)(Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]));
-                Updatetrackbar(trackBar_AWB_GG, (int)(Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]));
-                Updatetrackbar(trackBar_AWB_BG, (int)(Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]));
+                Updatetrackbar(trackBar_AWB_RG, Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]);
+                Updatetrackbar(trackBar_AWB_GG, Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]);
+                Updatetrackbar(trackBar_AWB_BG, Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]);
             }
         }
 
@@ -569,12 +569,12 @@ namespace pctool_gui
             // Bit 0 of AWB_ratio_mode selects the ratio mode, and bit 1 drives the normalise check
             // box below.
             Updatecombobox(comboBox_AWB_ratio_mode, Camreg.register[(int)REG.AWB_ratio_mode] & 0x01);
-            Updatetrackbar(trackBar_AWB_RG, (int)(Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]));
-            Updatetrackbar(trackBar_AWB_GG, (int)(Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]));
-            Updatetrackbar(trackBar_AWB_BG, (int)(Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]));
-            textBox_readback_RG.Text = string.Format("0x{0:X4}", (int)(Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]));
-            textBox_readback_GG.Text = string.Format("0x{0:X4}", (int)(Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]));
-            textBox_readback_BG.Text = string.Format("0x{0:X4}", (int)(Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]));
+            Updatetrackbar(trackBar_AWB_RG, Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]);
+            Updatetrackbar(trackBar_AWB_GG, Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]);
+            Updatetrackbar(trackBar_AWB_BG, Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]);
+            textBox_readback_RG.Text = string.Format("0x{0:X4}", Camreg.register[(int)REG.awb_red_gain_hi] << 8 | Camreg.register[(int)REG.awb_red_gain_lo]);
+            textBox_readback_GG.Text = string.Format("0x{0:X4}", Camreg.register[(int)REG.awb_green_gain_hi] << 8 | Camreg.register[(int)REG.awb_green_gain_lo]);
+            textBox_readback_BG.Text = string.Format("0x{0:X4}", Camreg.register[(int)REG.awb_blue_gain_hi] << 8 | Camreg.register[(int)REG.awb_blue_gain_lo]);
             Updatecheckbox(checkBox_AWB_norm, getbit(Camreg.register[(int)REG.AWB_ratio_mode], 1));
             Updatetrackbar(trackBar_awb_speed, Camreg.register[(int)REG.awb_speed]);
             Updatetrackbar(trackBar_AWB_hyst, Camreg.register[Camreg.REG_AWB_HYST]);
@@ -593,7 +593,7 @@ namespace pctool_gui
             Updatecheckbox(checkBox_DC_en, getbit(Camreg.register[Camreg.REG_DC_EN], 0));
             Updatetrackbar(trackBar_DC_lvl, Camreg.register[Camreg.REG_DC_LVL]);
             DC_check(checkBox_DC_en);
-            textBox_testpattern.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_TP_CTRL]);
+            textBox_testpattern.Text = string.Format("0x{0:X2}", Camreg.register[Camreg.REG_TP_CTRL]);
             // Each test-pattern colour is 10 bits. The low 8 bits are stored in its own register,
             // and the top 2 bits are packed into register 77 in the order R, G1, G2, B, starting
             // from the highest bits. For example, register 77 = 0x80 with R low = 0x10 gives (0x80
@@ -633,19 +633,19 @@ namespace pctool_gui
             // Register 92 holds one enable bit per OSD layer, bits 0 to 3. Each layer then uses a
             // pair of registers: 93/94, 95/96, 97/98 and 99/100.
             Updatecheckbox(checkBox_OSD_L0, getbit(Camreg.register[Camreg.REG_OSD_EN], 0));
-            textBox_OSD_L0.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD0]);
+            textBox_OSD_L0.Text = string.Format("0x{0:X2}", Camreg.register[Camreg.REG_OSD0]);
             Updatetrackbar(trackBar_OSD_L0_tr, Camreg.register[Camreg.REG_OSD0_tr]);
             OSD0_check(checkBox_OSD_L0);
             Updatecheckbox(checkBox_OSD_L1, getbit(Camreg.register[Camreg.REG_OSD_EN], 1));
-            textBox_OSD_L1.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD1]);
+            textBox_OSD_L1.Text = string.Format("0x{0:X2}", Camreg.register[Camreg.REG_OSD1]);
             Updatetrackbar(trackBar_OSD_L1_tr, Camreg.register[Camreg.REG_OSD1_tr]);
             OSD1_check(checkBox_OSD_L1);
             Updatecheckbox(checkBox_OSD_L2, getbit(Camreg.register[Camreg.REG_OSD_EN], 2));
-            textBox_OSD_L2.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD2]);
+            textBox_OSD_L2.Text = string.Format("0x{0:X2}", Camreg.register[Camreg.REG_OSD2]);
             Updatetrackbar(trackBar_OSD_L2_tr, Camreg.register[Camreg.REG_OSD2_tr]);
             OSD2_check(checkBox_OSD_L2);
             Updatecheckbox(checkBox_OSD_L3, getbit(Camreg.register[Camreg.REG_OSD_EN], 3));
-            textBox_OSD_L3.Text = string.Format("0x{0:X2}", (int)Camreg.register[Camreg.REG_OSD3]);
+            textBox_OSD_L3.Text = string.Format("0x{0:X2}", Camreg.register[Camreg.REG_OSD3]);
             Updatetrackbar(trackBar_OSD_L3_tr, Camreg.register[Camreg.REG_OSD3_tr]);
             OSD3_check(checkBox_OSD_L3);
         }
@@ -942,11 +942,11 @@ namespace pctool_gui
                 }
                 else if(comboBox_awb_mode.SelectedIndex == 2)
                 {
-                    WriteReg((byte)REG.awb_mode, (byte)0x10);
+                    WriteReg((byte)REG.awb_mode, 0x10);
                 }
                 else if(comboBox_awb_mode.SelectedIndex == 3)
                 {
-                    WriteReg((byte)REG.awb_mode, (byte)0x90);
+                    WriteReg((byte)REG.awb_mode, 0x90);
                 }
             }
         }
@@ -990,94 +990,94 @@ namespace pctool_gui
                         // register access returns instead of an assumed 0.
                         WriteReg((byte)REG.red_gain_hi, 0);
                         WriteReg((byte)REG.red_gain_lo, 0);
-                        textBox_set_rgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo)));
+                        textBox_set_rgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo));
                         WriteReg((byte)REG.green_gain_hi, 0);
                         WriteReg((byte)REG.green_gain_lo, 0);
-                        textBox_set_ggain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo)));
+                        textBox_set_ggain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo));
                         WriteReg((byte)REG.blue_gain_hi, 0);
                         WriteReg((byte)REG.blue_gain_lo, 0);
-                        textBox_set_bgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo)));
+                        textBox_set_bgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo));
                         // In a preset the matrix is read only. Each box is disabled and then
                         // filled with the coefficient read back, formatted as two hex digits.
                         textBox_set_rr.Enabled = false;
-                        textBox_set_rr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_11)));
+                        textBox_set_rr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_11));
                         textBox_set_rg.Enabled = false;
-                        textBox_set_rg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_12)));
+                        textBox_set_rg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_12));
                         textBox_set_rb.Enabled = false;
-                        textBox_set_rb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_13)));
+                        textBox_set_rb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_13));
                         textBox_set_gr.Enabled = false;
-                        textBox_set_gr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_21)));
+                        textBox_set_gr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_21));
                         textBox_set_gg.Enabled = false;
-                        textBox_set_gg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_22)));
+                        textBox_set_gg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_22));
                         textBox_set_gb.Enabled = false;
-                        textBox_set_gb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_23)));
+                        textBox_set_gb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_23));
                         textBox_set_br.Enabled = false;
-                        textBox_set_br.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_31)));
+                        textBox_set_br.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_31));
                         textBox_set_bg.Enabled = false;
-                        textBox_set_bg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_32)));
+                        textBox_set_bg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_32));
                         textBox_set_bb.Enabled = false;
-                        textBox_set_bb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_33)));
+                        textBox_set_bb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_33));
 
                         break;
                     case (int)CCM_MODE.INDOOR1:
                         WriteReg((byte)REG.color_cor_mode, (byte)CCM_MODE.INDOOR1 + 1);
                         WriteReg((byte)REG.red_gain_hi, 0);
                         WriteReg((byte)REG.red_gain_lo, 0);
-                        textBox_set_rgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo)));
+                        textBox_set_rgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo));
                         WriteReg((byte)REG.green_gain_hi, 0);
                         WriteReg((byte)REG.green_gain_lo, 0);
-                        textBox_set_ggain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo)));
+                        textBox_set_ggain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo));
                         WriteReg((byte)REG.blue_gain_hi, 0);
                         WriteReg((byte)REG.blue_gain_lo, 0);
-                        textBox_set_bgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo)));
+                        textBox_set_bgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo));
                         textBox_set_rr.Enabled = false;
-                        textBox_set_rr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_11)));
+                        textBox_set_rr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_11));
                         textBox_set_rg.Enabled = false;
-                        textBox_set_rg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_12)));
+                        textBox_set_rg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_12));
                         textBox_set_rb.Enabled = false;
-                        textBox_set_rb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_13)));
+                        textBox_set_rb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_13));
                         textBox_set_gr.Enabled = false;
-                        textBox_set_gr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_21)));
+                        textBox_set_gr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_21));
                         textBox_set_gg.Enabled = false;
-                        textBox_set_gg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_22)));
+                        textBox_set_gg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_22));
                         textBox_set_gb.Enabled = false;
-                        textBox_set_gb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_23)));
+                        textBox_set_gb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_23));
                         textBox_set_br.Enabled = false;
-                        textBox_set_br.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_31)));
+                        textBox_set_br.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_31));
                         textBox_set_bg.Enabled = false;
-                        textBox_set_bg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_32)));
+                        textBox_set_bg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_32));
                         textBox_set_bb.Enabled = false;
-                        textBox_set_bb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_33)));
+                        textBox_set_bb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_33));
                         break;
                     case (int)CCM_MODE.INDOOR2:
                         WriteReg((byte)REG.color_cor_mode, (byte)CCM_MODE.INDOOR2 + 1);
                         WriteReg((byte)REG.red_gain_hi, 0);
                         WriteReg((byte)REG.red_gain_lo, 0);
-                        textBox_set_rgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo)));
+                        textBox_set_rgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.red_gain_hi) << 8 | ReadReg((byte)REG.red_gain_lo));
                         WriteReg((byte)REG.green_gain_hi, 0);
                         WriteReg((byte)REG.green_gain_lo, 0);
-                        textBox_set_ggain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo)));
+                        textBox_set_ggain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.green_gain_hi) << 8 | ReadReg((byte)REG.green_gain_lo));
                         WriteReg((byte)REG.blue_gain_hi, 0);
                         WriteReg((byte)REG.blue_gain_lo, 0);
-                        textBox_set_bgain.Text = string.Format("0x{0:X4}", (int)(ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo)));
+                        textBox_set_bgain.Text = string.Format("0x{0:X4}", ReadReg((byte)REG.blue_gain_hi) << 8 | ReadReg((byte)REG.blue_gain_lo));
                         textBox_set_rr.Enabled = false;
-                        textBox_set_rr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_11)));
+                        textBox_set_rr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_11));
                         textBox_set_rg.Enabled = false;
-                        textBox_set_rg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_12)));
+                        textBox_set_rg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_12));
                         textBox_set_rb.Enabled = false;
-                        textBox_set_rb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_13)));
+                        textBox_set_rb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_13));
                         textBox_set_gr.Enabled = false;
-                        textBox_set_gr.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_21)));
+                        textBox_set_gr.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_21));
                         textBox_set_gg.Enabled = false;
-                        textBox_set_gg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_22)));
+                        textBox_set_gg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_22));
                         textBox_set_gb.Enabled = false;
-                        textBox_set_gb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_23)));
+                        textBox_set_gb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_23));
                         textBox_set_br.Enabled = false;
-                        textBox_set_br.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_31)));
+                        textBox_set_br.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_31));
                         textBox_set_bg.Enabled = false;
-                        textBox_set_bg.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_32)));
+                        textBox_set_bg.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_32));
                         textBox_set_bb.Enabled = false;
-                        textBox_set_bb.Text = string.Format("0x{0:X2}", (int)(ReadReg((byte)REG.ccm_33)));
+                        textBox_set_bb.Text = string.Format("0x{0:X2}", ReadReg((byte)REG.ccm_33));
                         break;
                     // The PC mode leaves the gains and coefficients unchanged and only unlocks the
                     // matrix boxes for manual entry through button_set_ccm_Click.
