@@ -51,7 +51,7 @@ namespace pctool_gui
         // This function is the trigger for starting the bootloader, it sends the command and check whether it succeeded and then sets the button color.
         private void button_start_bootloader_Click(object sender, EventArgs e)
         {
-            byte[] cmd = new byte[2];
+            byte[] answer = new byte[2];
             byte[] request = { CamIf.Camif.BOOTID, 0 };
 
             button_start_bootloader.BackColor = Color.Orange;
@@ -64,11 +64,11 @@ namespace pctool_gui
             // The status is read only after a fixed 500 ms pause following the start write.
             Thread.Sleep(500);
             // Check the status
-            if (CamIf.Camif.ReadBuf(1, request, 2, cmd))
+            if (CamIf.Camif.ReadBuf(1, request, 2, answer))
             {
                 // Success requires exactly the pair 165, 90. Any other answer, or a failed read,
                 // shows the same password warning.
-                if (cmd[0] == 165 && cmd[1] == 90)
+                if (answer[0] == 165 && answer[1] == 90)
                 {
                     button_start_bootloader.BackColor = Color.Green;
                     button_start_bootloader.Refresh();
@@ -509,14 +509,14 @@ namespace pctool_gui
                     // 64 full rows of 16 bytes fill the 1024 maximum.
                     progressBar_nvm.Step = 16;
 
-                    using (StreamReader sw = new StreamReader(inFile))
+                    using (StreamReader reader = new StreamReader(inFile))
                     {
                         string row = String.Empty;
 
                         //Read rows from File
-                        while (sw.Peek() >= 0)
+                        while (reader.Peek() >= 0)
                         {
-                            row = sw.ReadLine().Trim();
+                            row = reader.ReadLine().Trim();
                             // Comment and header lines from a dump start with "//" and are
                             // skipped, and so are blank lines.
                             if (row.Length > 0 && !row.StartsWith("//")) //blank or comment?

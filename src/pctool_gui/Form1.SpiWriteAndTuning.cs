@@ -14,8 +14,8 @@ namespace pctool_gui
         /// </summary>
         private void button_spi_write_Click(object sender, System.EventArgs e)
         {
-            ushort[] CRC_ke = new ushort[1];
-            ushort[] Ver_ke = new ushort[1];
+            ushort[] file_crc = new ushort[1];
+            ushort[] flash_crc = new ushort[1];
 
             bool reenable = false;
             /* use 16 byte chunks! */
@@ -105,7 +105,7 @@ namespace pctool_gui
                                     // hex. For example, "// CRC 1A2B" gives 0x1A2B.
                                     string CRC = line.Substring(line.Length - 4, 4);
 
-                                    CRC_ke[0] = (ushort)Convert.ToUInt32(CRC, 16);
+                                    file_crc[0] = (ushort)Convert.ToUInt32(CRC, 16);
                                 }
                                 if (line.StartsWith("// Size"))
                                 {
@@ -202,7 +202,7 @@ namespace pctool_gui
             // span the "// Size" header declared. Without that header Extent stays 0 and there is
             // no span to check. Either that or a non-zero return means the CRC could not be
             // obtained, which is reported separately from a mismatch.
-            if (Extent == 0 || SPIFlash.Flash.CRC(0, (uint)(Extent - 1), Ver_ke) != 0)
+            if (Extent == 0 || SPIFlash.Flash.CRC(0, (uint)(Extent - 1), flash_crc) != 0)
             {
                 progressBar_spi.Value = 0;
                 progressBar_spi.Refresh();
@@ -220,7 +220,7 @@ namespace pctool_gui
             }
             // A mismatch between the CRC from the file and the CRC read back means the flash
             // contents differ from the image.
-            if (CRC_ke[0] != Ver_ke[0])
+            if (file_crc[0] != flash_crc[0])
             {
                 progressBar_spi.Value = 0;
                 progressBar_spi.Refresh();
