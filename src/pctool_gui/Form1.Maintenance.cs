@@ -115,14 +115,12 @@ namespace pctool_gui
 
             using (OpenFileDialog openFileDialog1 = new OpenFileDialog())
             {
-                string fileName = String.Empty;
                 openFileDialog1.Filter = "img files (*.img)|*.img|All files (*.*)|*.*";
                 openFileDialog1.FilterIndex = 1;
                 openFileDialog1.RestoreDirectory = true;
 
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    fileName = openFileDialog1.FileName;
                     using (StreamReader firmwarefile = new StreamReader(openFileDialog1.OpenFile()))
                     {
                         string line = String.Empty;
@@ -395,14 +393,12 @@ namespace pctool_gui
 
             using (System.Windows.Forms.SaveFileDialog saveFileDialog1 = new System.Windows.Forms.SaveFileDialog())
             {
-                string fileName = String.Empty;
                 saveFileDialog1.Filter = "img files (*.img)|*.img|All files (*.*)|*.*";
                 saveFileDialog1.FilterIndex = 1;
                 saveFileDialog1.RestoreDirectory = true;
 
                 if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    fileName = saveFileDialog1.FileName;
                     Stream outFile = saveFileDialog1.OpenFile();
                     progressBar_nvm.Value = 0;
                     progressBar_nvm.Minimum = 0;
@@ -494,14 +490,12 @@ namespace pctool_gui
             }
             using (System.Windows.Forms.OpenFileDialog openFileDialog1 = new System.Windows.Forms.OpenFileDialog())
             {
-                string fileName = String.Empty;
                 openFileDialog1.Filter = "img files (*.img)|*.img|All files (*.*)|*.*";
                 openFileDialog1.FilterIndex = 1;
                 openFileDialog1.RestoreDirectory = true;
 
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    fileName = openFileDialog1.FileName;
                     Stream inFile = openFileDialog1.OpenFile();
                     progressBar_nvm.Value = 0;
                     progressBar_nvm.Minimum = 0;
@@ -647,8 +641,7 @@ namespace pctool_gui
                 // hex digits without separators.
                 tmp[j--] = answers[i++];
             }
-            String tmp2 = BitConverter.ToString(tmp);
-            this.textBox_serial.Text = tmp2.Replace("-", "");
+            textBox_serial.Text = BitConverter.ToString(tmp).Replace("-", "");
 
         }
         /*
