@@ -16,10 +16,7 @@ namespace CamIf
         public static readonly byte REBOOT = 0x46;
         public static readonly byte BOOTID = 0x47;
 
-        /// <summary>
-        /// 62448 is 0xF3F0.
-        /// </summary>
-        public static readonly ushort CRC_ADDRESS = 62448;
+        public static readonly ushort CRC_ADDRESS = 0xF3F0;
 
         //---------------------------
         // I2C Dongle part
